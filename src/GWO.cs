@@ -1,0 +1,6 @@
+namespace ValleRio
+{
+    public class GWO : GWOGlobal
+    {
+    }
+}
