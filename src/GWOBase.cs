@@ -160,7 +160,7 @@ namespace ValleRio
                     }
                 }
             }
-            return plaintext;
+            return plaintext.TrimEnd('\0'); // drop the zero bytes that padded the value to a whole block
         }
 
         RijndaelManaged NewRijndaelManaged()
@@ -223,7 +223,7 @@ namespace ValleRio
                     if (fieldName == "State") sAddr = sAddr + strField + " " + address["Zip"] + CRLF;
                     else sAddr = sAddr + strField + CRLF;
                 }
-                sAddr = sAddr + CRLF + address["Email"] + CRLF;
+                sAddr = sAddr + CRLF + address["EmailAddress"] + CRLF;
             }
             catch (Exception e)
             {
