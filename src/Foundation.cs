@@ -21,7 +21,7 @@ namespace ValleRio
             debugGroups.Pop();
         }
 
-        // the format is only formatted when args are given, so raw text (such as order XML) passes as it is
+        // the format is only formatted when args are given, so raw text (such as a tender's ID) passes as it is
         protected void debug(string format, params object[] args)
         {
             Trace.WriteLine(args.Length > 0 ? string.Format(format, args) : format, debugGroup);

@@ -84,6 +84,7 @@ namespace ValleRio
         {
 
             this.debug("hasShippingAddress?");
+            if (ShippingAddressNode == null) return false; // no ship-to block: the order ships to the billing address
             foreach (KeyValuePair<string, string> field in ShippingAddress)
             {
                 if (BillingAddress.ContainsKey(field.Key))
@@ -303,6 +304,8 @@ namespace ValleRio
             this.taxModule = null;
             this.orderNumber = 0;
             this.SourceDomain = null;
+            this.BillingAddressNode = this.ShippingAddressNode = null;
+            this.ShippingLine = this.TotalLine = this.TaxLine = null;
             this.ReferenceNumber = "need to parse from xML!!!!!!!!!!!!!!!!!!";
         }
 
@@ -326,7 +329,7 @@ namespace ValleRio
             this.PostParseHook();
 
             //parse main XML
-            debug("Processing Order XML: " + sOrderXML);
+            debug("Processing Order XML ({0} characters)", sOrderXML.Length); // not its content: it holds payment data
             XmlNode Account = null; // holder used in parsing loop
             string MatchingField;
             XmlNode MatchingNode;

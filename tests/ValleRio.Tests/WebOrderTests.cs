@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Xml;
 using Xunit;
 
 namespace ValleRio.Tests
@@ -18,7 +21,13 @@ namespace ValleRio.Tests
         [Fact]
         public void Assign_ReadsHeaderOptionsAddressesCommentsItemsAndTotals()
         {
-            ElriRiaWebOrder order = Assigned();
+            StringWriter log = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(log);
+            Trace.Listeners.Add(listener);
+            ElriRiaWebOrder order;
+            try { order = Assigned(); }
+            finally { Trace.Listeners.Remove(listener); }
+            Assert.DoesNotContain("A1B2C3", log.ToString()); // the debug lines hold no payment data
 
             Assert.Equal("2026121000042", order.ReferenceNumber);
             Assert.Equal(42, order.orderNumber);
@@ -50,6 +59,21 @@ namespace ValleRio.Tests
 
             Assert.False(assigned);
             Assert.StartsWith("GWO Error: Error processing WebOrder XML!", error);
+        }
+
+        [Fact]
+        public void Assign_OfAnOrderWithoutShipToAndTotals_KeepsNoneOfThePreviousOrder()
+        {
+            ElriRiaWebOrder order = Assigned();
+            XmlDocument next = new XmlDocument();
+            next.LoadXml(OrderFixture.Xml());
+            foreach (string path in new[] { "AddressInfo[@type='SHIP']", "Total" })
+                next.DocumentElement.RemoveChild(next.DocumentElement.SelectSingleNode(path));
+            Assert.True(order.Assign(next.OuterXml));
+
+            Assert.Equal("", order.ShippingAddress["City"]);
+            Assert.False(order.hasShippingAddress()); // no ship-to block: it ships to the billing address
+            Assert.Throws<FormatException>(() => order.Total);
         }
 
         [Fact]
