@@ -239,7 +239,6 @@ namespace ValleRio
 
             Regex rgx = new Regex("[^0-9]");
             like_query = rgx.Replace(PhoneNumber, "");
-            int iLen = like_query.Length;
 		
             // put a % wildcard in front of each digit for a LIKE query in T-SQL
             for (int i = 0; i < like_query.Length; i += 2) like_query = like_query.Insert(i, "%");
