@@ -538,7 +538,7 @@ namespace ValleRio
         Dictionary<String, String> xmlAddressToDict(XmlNode AddressNode)
         {
             Dictionary<String, String> outAddress = new Dictionary<String, string>();
-            Dictionary<String, String> T2xmlFields = this.XMLToDBDict();
+            Dictionary<String, String> xmlToDBFields = this.XMLToDBDict();
 
             this.debugGroup = "xmlAddressToDict";
             XmlNode fieldNode = XMLUtils.getFirstChildByName(AddressNode, "Name");
@@ -548,7 +548,7 @@ namespace ValleRio
             outAddress["Name"] = outAddress["FirstName"] + " " + outAddress["LastName"];
 
             string field_val;
-            foreach(KeyValuePair<string, string> addrRule in T2xmlFields) {
+            foreach(KeyValuePair<string, string> addrRule in xmlToDBFields) {
                 field_val = getChildNodeContent(AddressNode, addrRule.Key);
                 if (!outAddress.ContainsKey(addrRule.Value))
                 {
