@@ -583,9 +583,9 @@ namespace ValleRio
             return XMLAttribAsStringLiteral(xNode, sAttributeName, sDefaultValue).ToUpper();
         }
 
-        public static int XMLAttribAsInt(XmlNode xNode, string sAttributeName, int sDefaultValue)
+        public static int XMLAttribAsInt(XmlNode xNode, string sAttributeName, int iDefaultValue)
         {
-            string sVal = XMLAttribAsStringLiteral(xNode, sAttributeName, sDefaultValue.ToString());
+            string sVal = XMLAttribAsStringLiteral(xNode, sAttributeName, iDefaultValue.ToString());
             return Convert.ToInt32(sVal);
         }
 
