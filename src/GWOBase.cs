@@ -348,7 +348,7 @@ namespace ValleRio
 
             this.Date = UnixTimeStampToDateTime( Convert.ToDouble(XMLUtils.getElementContent(XMLUtils.getFirstChildByName(OrderNode, "NumericTime"))));
             this.ReferenceNumber = XMLUtils.XMLAttribAsStringLiteral(OrderNode, "id");
-            this.TaxSystem = (TaxationSystem)XMLUtils.XMLAttribAsInt(OrderNode, "taxsystem", 1);// default to manualSalesTax maintained in counterpoint's own off line database
+            this.TaxSystem = (TaxationSystem)XMLUtils.XMLAttribAsInt(OrderNode, "taxsystem", (int)TaxationSystem.ManualSalesTax);// default to manualSalesTax maintained in counterpoint's own off line database
 
             if (this.ReferenceNumber.Substring(0, 3) == "Web")
                 this.ReferenceNumber = this.ReferenceNumber.Substring(3);
